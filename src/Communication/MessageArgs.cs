@@ -1,0 +1,18 @@
+using System;
+using System.Management;
+using System.IO.Ports;
+
+namespace TWN4Library.Communication
+{
+    public class MessageArgs : EventArgs 
+    {
+        /// <summary>
+        /// Set only by the constructor, so listeners cannot change it.
+        /// </summary>
+        public string Message { get; private set; }
+        public MessageArgs(string message)
+        {
+            this.Message = message;
+        }
+    }
+}
