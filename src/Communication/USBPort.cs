@@ -144,8 +144,8 @@ namespace TWN4Library.Communication
                     // detach it, so it is never attached twice.
                     this.port.DataReceived += new SerialDataReceivedEventHandler(OnDataReceived);
                     this.port.Open();
-                    // Starts the reply timeout; it is stopped only when a full reply arrives or
-                    // the port is closed.
+                    // Starts the reply timeout; it is stopped when a full reply arrives, the port
+                    // is closed or the port is dropped with an error, a timeout included.
                     this.timer.Start();
                 }
             }
@@ -183,6 +183,7 @@ namespace TWN4Library.Communication
         {
             try
             {
+                this.TimerStop();
                 this.port.DataReceived -= new SerialDataReceivedEventHandler(OnDataReceived);
                 this.buffer = null;
                 if (this.port.IsOpen)

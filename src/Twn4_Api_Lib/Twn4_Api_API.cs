@@ -38,13 +38,13 @@ namespace TWN4Library.Twn4_Api_Lib
             // string unchanged.
             this.data               = data;
             byte ks                 = data.EncodeStringByte();
-            // Bits 3 down to 0 map to the four flags. Bits 7..4 are kept in place, so 0xF9 gives
-            // ChangeKeyAccessRights 0xF0.
-            this.AllowChangeMasterKey   = ((ks & 0x08) == 0x08) ? true : false;
-            this.FreeDirectoryList      = ((ks & 0x04) == 0x04) ? true : false;
-            this.FreeCreateDelete       = ((ks & 0x02) == 0x02) ? true : false;
-            this.ConfigurationChangeable = ((ks & 0x01) == 0x01) ? true : false;
-            this.ChangeKeyAccessRights  = (byte)(ks & 0xF0);
+            // Bits 0 up to 3 map to the four flags, as ToString writes them. Bits 7..4 are the key
+            // number, so 0xE9 gives ChangeKeyAccessRights 0x0E.
+            this.AllowChangeMasterKey   = ((ks & 0x01) == 0x01) ? true : false;
+            this.FreeDirectoryList      = ((ks & 0x02) == 0x02) ? true : false;
+            this.FreeCreateDelete       = ((ks & 0x04) == 0x04) ? true : false;
+            this.ConfigurationChangeable = ((ks & 0x08) == 0x08) ? true : false;
+            this.ChangeKeyAccessRights  = (byte)(ks >> 4);
         }
 
         /// <summary>
@@ -102,14 +102,14 @@ namespace TWN4Library.Twn4_Api_Lib
             {
                 return data;
             }
-            // AllowChangeMasterKey goes to bit 0 and ConfigurationChangeable to bit 3. Only the
-            // low nibble of ChangeKeyAccessRights is ORed in on top of these.
+            // AllowChangeMasterKey goes to bit 0 and ConfigurationChangeable to bit 3. The low
+            // nibble of ChangeKeyAccessRights goes to bits 7..4.
             byte ks = 0;
             ks =        Convert.ToByte(AllowChangeMasterKey);
             ks |= (byte)(Convert.ToByte(FreeDirectoryList) << 0x01);
             ks |= (byte)(Convert.ToByte(FreeCreateDelete) << 0x02);
             ks |= (byte)(Convert.ToByte(ConfigurationChangeable) << 0x03);
-            ks |= (byte)(ChangeKeyAccessRights & 0x0F);
+            ks |= (byte)((ChangeKeyAccessRights & 0x0F) << 0x04);
             return string.Format("{0:X2}", ks);
         }
     }
@@ -617,12 +617,13 @@ namespace TWN4Library.Twn4_Api_Lib
         public ISO7816ExchangeAPDUReturnType(string data)
         {
             this.data = data;
-            // Everything except the last 4 characters is response data, and those last two bytes
-            // are the status word. The input must hold at least 4 characters.
-            this.RXData         = data.Substring(0, data.Length - (2 * 2)).EncodeStringByteToList().ToArray();
+            // After the 4-character status, everything up to the last 4 characters before the
+            // closing carriage return is response data, and those last two bytes are the status
+            // word. The input must hold at least 8 characters.
+            this.RXData         = data.Substring(2 * 2, data.TrimEnd('\r').Length - (4 * 2)).EncodeStringByteToList().ToArray();
             // The status bytes are read low byte first on little-endian hosts, so a trailing
-            // "9000" yields 0x0090.
-            this.StatusWord     = BitConverter.ToUInt16(data.Substring(RXData.Length * 2, 2 * 2).EncodeStringByteToList().ToArray(), 0);
+            // "0090" yields 0x9000.
+            this.StatusWord     = BitConverter.ToUInt16(data.Substring((RXData.Length + 2) * 2, 2 * 2).EncodeStringByteToList().ToArray(), 0);
         }
 
         /// <summary>
@@ -658,10 +659,10 @@ namespace TWN4Library.Twn4_Api_Lib
         public RFTagTypesReturnType(string data)
         {
             this.data = data;
-            // Two four-byte masks, LF then HF, each read low byte first on little-endian hosts. At
-            // least 16 characters are required.
-            this.LFTagTypes = BitConverter.ToUInt32(data.Substring(0, 4 * 2).EncodeStringByteToList().ToArray(), 0);
-            this.HFTagTypes = BitConverter.ToUInt32(data.Substring(4 * 2, 4 * 2).EncodeStringByteToList().ToArray(), 0);
+            // After the 4-character status come two four-byte masks, LF then HF, each read low byte
+            // first on little-endian hosts. At least 20 characters are required.
+            this.LFTagTypes = BitConverter.ToUInt32(data.Substring(2 * 2, 4 * 2).EncodeStringByteToList().ToArray(), 0);
+            this.HFTagTypes = BitConverter.ToUInt32(data.Substring(6 * 2, 4 * 2).EncodeStringByteToList().ToArray(), 0);
         }
 
         /// <summary>

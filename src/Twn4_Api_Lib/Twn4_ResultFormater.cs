@@ -105,17 +105,17 @@ namespace TWN4Library.Twn4_Api_Lib
                 case Twn4_Api.API_DESFIRE_GetFileSettings:
                     return new Twn4_Data(Twn4_DataType.FILE_SETTINGS, data);
                 case Twn4_Api.API_DESFIRE_ReadData:
+                case Twn4_Api.API_DESFIRE_GetCardUID:
                     // Byte count comes from the reply itself, as with TDX below.
                     return new Twn4_Data(Twn4_DataType.VALUE, data);
                 case Twn4_Api.API_DESFIRE_GetValue:
                     // Fixed lengths in hex characters: GetValue reads 4 bytes, FreeMem 2,
-                    // GetVersion 34, and UID and key version 1.
+                    // GetVersion 34, and key version 1.
                     return new Twn4_Data(Twn4_DataType.VALUE, data, 8);
                 case Twn4_Api.API_DESFIRE_FreeMem:
                     return new Twn4_Data(Twn4_DataType.VALUE, data, 4);
                 case Twn4_Api.API_DESFIRE_GetVersion:
                     return new Twn4_Data(Twn4_DataType.VALUE, data, 68);
-                case Twn4_Api.API_DESFIRE_GetCardUID:
                 case Twn4_Api.API_DESFIRE_GetKeyVersion:
                     return new Twn4_Data(Twn4_DataType.VALUE, data, 2);
                 case Twn4_Api.ISO7816_ExchangeAPDU:

@@ -64,7 +64,7 @@ namespace TWN4Library.Twn4_Api_Lib
             var t = transactions.Dequeue();
             if (progressChanged != null)
             {
-                progressChanged(t.BusyString, transCount - transactions.Count, transCount);
+                progressChanged(t.BusyString, transCount, transCount - transactions.Count);
             }
             // Subscribe before Start, because Start raises BusyStateChanged at once as IsBusy
             // turns true.

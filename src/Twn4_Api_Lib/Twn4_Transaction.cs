@@ -77,9 +77,6 @@ namespace TWN4Library.Twn4_Api_Lib
             this.BusyString = busyString;
             this.func = func;
             this.com = com;
-            // The port error handler is attached for the transaction's lifetime. It is removed
-            // only when a reply arrives or a port error occurs.
-            com.PortError += OnPortError;
             ResultData = null;
             this.doneAction = doneAction;
             State = Twn4_TransactionState.ERROR;
@@ -130,7 +127,7 @@ namespace TWN4Library.Twn4_Api_Lib
 
         private void OnDataReceived(object sender, DataArgs e)
         {
-            // Detach first so that one reply is handled once. Start attaches the handler again for
+            // Detach first so that one reply is handled once. Start attaches the handlers again for
             // each retry.
             com.DataReceived -= OnDataReceived;
             com.PortError -= OnPortError;
@@ -145,15 +142,13 @@ namespace TWN4Library.Twn4_Api_Lib
                 ResultData = null;
             }
             // Retries while the result is null, or is non-VOID and not successful, up to TRY_COUNT
-            // extra sends. With tryCount 0 no retry is made.
-            while (init_count < TRY_COUNT)
+            // extra sends. With tryCount 0 no retry is made. A retry waits for its own reply, so
+            // doneAction and IsBusy follow the last reply only.
+            if (init_count < TRY_COUNT && (ResultData == null || (ResultData.Type != Twn4_DataType.VOID && ResultData.Success == false)))
             {
-                if (ResultData != null && (ResultData.Type == Twn4_DataType.VOID || ResultData.Success == true))
-                {
-                    break;
-                }
-                Start();
                 init_count++;
+                Start();
+                return;
             }
 
             // State becomes SUCCESS whenever a reply arrived, even if the parsed result reports
@@ -167,12 +162,13 @@ namespace TWN4Library.Twn4_Api_Lib
         }
 
         /// <summary>
-        /// Start transaction
+        /// Start transaction. The port error handler is attached only while the transaction runs.
         /// </summary>
         public void Start()
         {
             IsBusy = true;
             com.DataReceived += OnDataReceived;
+            com.PortError += OnPortError;
             com.SendData(GetSendData(func));
         }
 
