@@ -17,15 +17,22 @@ namespace TWN4Library.Tests
             using (var reader = new ReaderStandIn())
             {
                 var busy = new List<bool>();
-                var done = new TaskCompletionSource<Twn4_Data>();
-                var transaction = new Twn4_Transaction(reader.Port, GetVersionString(64), "version", (data, error) => done.SetResult(error ? null : data));
-                transaction.BusyStateChanged += (sender, e) => busy.Add(transaction.IsBusy);
+                var done = new TaskCompletionSource<Twn4_StateArgs>();
+                var transaction = new Twn4_Transaction(reader.Port, GetVersionString(64), "version");
+                transaction.BusyStateChanged += (sender, e) =>
+                {
+                    busy.Add(transaction.IsBusy);
+                    if (!transaction.IsBusy)
+                    {
+                        done.SetResult(e);
+                    }
+                };
                 transaction.Start();
 
                 Assert.True(done.Task.Wait(10000));
-                Assert.Equal("Reader stand-in 1.00", done.Task.Result.SYSGetVersionStringReturnType.Version);
+                Assert.Equal("Reader stand-in 1.00", transaction.ResultData.SYSGetVersionStringReturnType.Version);
                 Assert.Equal(new[] { true, false }, busy);
-                Assert.Equal(Twn4_TransactionState.SUCCESS, transaction.State);
+                Assert.Equal(Twn4_TransactionState.SUCCESS, done.Task.Result.State);
             }
         }
 
