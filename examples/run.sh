@@ -4,8 +4,8 @@
 # Usage: bash examples/run.sh "text to write"
 set -e
 cd "$(dirname "$0")/.."
-dotnet build stubs/Reader -nologo -v q > /dev/null
-dotnet build examples/Example -nologo -v q > /dev/null
+dotnet build stubs/Reader -nologo -v q
+dotnet build examples/Example -nologo -v q
 dir=$(mktemp -d)
 socat pty,raw,echo=0,link="$dir/reader" EXEC:"dotnet stubs/Reader/bin/Debug/net10.0/Reader.dll 80 04A1B2C3D4E5F6" &
 socat=$!

@@ -91,7 +91,8 @@ namespace TWN4Library.Stubs
         public Application(byte[] keySettings)
         {
             this.KeySettings = keySettings;
-            // Key settings: settings byte, number of keys and key type, four bytes each.
+            // Key settings: settings byte, number of keys and key type, four bytes each. Key type 1
+            // (3K3DES) has 24-byte keys, the others 16.
             int keyLength = BitConverter.ToUInt32(keySettings, 5) == 1 ? 24 : 16;
             for (uint i = 0; i < BitConverter.ToUInt32(keySettings, 1); i++)
             {
@@ -101,6 +102,9 @@ namespace TWN4Library.Stubs
         }
     }
 
+    /// <summary>
+    /// The reader's state and the card in its field; each request is answered from them.
+    /// </summary>
     internal class Reader
     {
         private const string TRUE = "0001";
