@@ -53,6 +53,7 @@ namespace TWN4Library.Tests
             this.Port.Dispose();
             this.socat.Kill(true);
             this.socat.WaitForExit();
+            File.Delete(this.PortName);
         }
     }
 }
