@@ -153,8 +153,7 @@ namespace TWN4Library.Stubs
         /// </summary>
         private static string Counted(IEnumerable<byte> bytes)
         {
-            byte[] array = bytes.ToArray();
-            return Hex((byte)array.Length) + Hex(array);
+            return List(bytes, b => Hex(b));
         }
 
         private static string Answer(bool success)
