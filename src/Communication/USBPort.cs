@@ -106,12 +106,14 @@ namespace TWN4Library.Communication
                     // The port is closed before the handler runs, which stops the timer and lets a
                     // handler send the next command from a fresh open.
                     this.Close();
+                    DataArgs reply = new DataArgs(this.buffer);
+                    // Cleared before the handler, so the reply to a command that the handler sends
+                    // is kept from its first chunk.
+                    this.buffer = null;
                     if (this.DataReceived != null)
                     {
-                        this.DataReceived(this, new DataArgs(this.buffer));
+                        this.DataReceived(this, reply);
                     }
-                    // Cleared after the handler so the next reply starts empty.
-                    this.buffer = null;
                 }
             }
             catch (Exception ex)
@@ -218,6 +220,7 @@ namespace TWN4Library.Communication
 
         public void Dispose()
         {
+            this.timer.Dispose();
             this.port.Dispose();
         }
 

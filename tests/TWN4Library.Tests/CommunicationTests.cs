@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO.Ports;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -39,6 +41,52 @@ namespace TWN4Library.Tests
                 Thread.Sleep(1000);
                 Assert.Equal(new[] { "005265616465\r" }, replies);
                 Assert.False(reader.Port.IsOpen);
+            }
+        }
+
+        [Fact]
+        public void ReplyToCommandSentFromHandlerKeepsItsFirstChunk()
+        {
+            // Two linked pseudo-terminals: the test answers as a reader whose reply comes in chunks.
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            var socat = Process.Start("socat", "pty,raw,echo=0,link=" + dir + "/a pty,raw,echo=0,link=" + dir + "/b");
+            while (!File.Exists(dir + "/a") || !File.Exists(dir + "/b"))
+            {
+                Thread.Sleep(50);
+            }
+            try
+            {
+                using (var device = new SerialPort(dir + "/b"))
+                using (var port = new USBPort())
+                using (var handled = new ManualResetEventSlim())
+                {
+                    device.Open();
+                    var replies = new List<string>();
+                    port.Connect(dir + "/a");
+                    port.DataReceived += (sender, e) =>
+                    {
+                        replies.Add(e.Data);
+                        if (replies.Count == 1)
+                        {
+                            // The next command's reply starts arriving before this handler returns.
+                            port.SendData("000405\r\n");
+                            device.Write("0001");
+                            Thread.Sleep(2000);
+                            handled.Set();
+                        }
+                    };
+                    port.SendData("000405\r\n");
+                    device.Write("00\r");
+                    Assert.True(handled.Wait(5000));
+                    device.Write("02\r");
+                    Thread.Sleep(500);
+                    Assert.Equal(new[] { "00\r", "000102\r" }, replies);
+                }
+            }
+            finally
+            {
+                socat.Kill();
+                Directory.Delete(dir, true);
             }
         }
 
