@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO.Ports;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Threading;
 using TWN4Library.Communication;
