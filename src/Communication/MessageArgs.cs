@@ -1,6 +1,4 @@
 using System;
-using System.Management;
-using System.IO.Ports;
 
 namespace TWN4Library.Communication
 {

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 namespace TWN4Library.Twn4_Api_Lib
 {

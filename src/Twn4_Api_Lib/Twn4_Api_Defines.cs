@@ -1,6 +1,3 @@
-using System;
-using System.Linq;
-
 namespace TWN4Library.Twn4_Api_Lib
 {
     /// <summary>

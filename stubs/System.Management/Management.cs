@@ -2,7 +2,6 @@
 // It holds only what USBPort.GetUSBPorts calls. A query for Win32_SerialPort is answered from the
 // plain text file that the environment variable WMI_SERIAL_PORTS_FILE names: one port a line,
 // DeviceID, Name and PNPDeviceID separated by tabs. No file, no ports.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
