@@ -39,10 +39,10 @@ namespace TWN4Library.Twn4_Api_Lib
             byte ks                 = data.EncodeStringByte();
             // Bits 0 up to 3 map to the four flags, as ToString writes them. Bits 7..4 are the key
             // number, so 0xE9 gives ChangeKeyAccessRights 0x0E.
-            this.AllowChangeMasterKey   = ((ks & 0x01) == 0x01) ? true : false;
-            this.FreeDirectoryList      = ((ks & 0x02) == 0x02) ? true : false;
-            this.FreeCreateDelete       = ((ks & 0x04) == 0x04) ? true : false;
-            this.ConfigurationChangeable = ((ks & 0x08) == 0x08) ? true : false;
+            this.AllowChangeMasterKey   = (ks & 0x01) == 0x01;
+            this.FreeDirectoryList      = (ks & 0x02) == 0x02;
+            this.FreeCreateDelete       = (ks & 0x04) == 0x04;
+            this.ConfigurationChangeable = (ks & 0x08) == 0x08;
             this.ChangeKeyAccessRights  = (byte)(ks >> 4);
         }
 
@@ -103,8 +103,7 @@ namespace TWN4Library.Twn4_Api_Lib
             }
             // AllowChangeMasterKey goes to bit 0 and ConfigurationChangeable to bit 3. The low
             // nibble of ChangeKeyAccessRights goes to bits 7..4.
-            byte ks = 0;
-            ks =        Convert.ToByte(AllowChangeMasterKey);
+            byte ks = Convert.ToByte(AllowChangeMasterKey);
             ks |= (byte)(Convert.ToByte(FreeDirectoryList) << 0x01);
             ks |= (byte)(Convert.ToByte(FreeCreateDelete) << 0x02);
             ks |= (byte)(Convert.ToByte(ConfigurationChangeable) << 0x03);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace TWN4Library.Twn4_Api_Lib
 {
@@ -17,7 +16,7 @@ namespace TWN4Library.Twn4_Api_Lib
             byte ac = 0;
             // Any character outside 0-9, A-F and a-f throws, even when it sits beyond the second
             // character.
-            foreach (var c in input.ToList())
+            foreach (var c in input)
             {
                 switch(c)
                 {

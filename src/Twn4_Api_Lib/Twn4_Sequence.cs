@@ -12,7 +12,7 @@ namespace TWN4Library.Twn4_Api_Lib
     /// </summary>
     public class Twn4_Sequence
     {
-        private System.Collections.Generic.Queue<Twn4_Transaction> transactions;
+        private Queue<Twn4_Transaction> transactions;
         private List<Twn4_Transaction> finisTransactions;
         private AllTransactionCompleted allTransCompleted;
         private SequenceProgressChanged progressChanged;

@@ -247,12 +247,12 @@ namespace TWN4Library.Twn4_Api_Lib
                         {
                             // Settings objects add their own hex string, which has no separator or
                             // length prefix.
-                            data_builder.Append(((DESFireMasterKeySettings)item).ToString());
+                            data_builder.Append(item.ToString());
                             continue;
                         }
                     case "DESFireFileSettings":
                         {
-                            data_builder.Append((item as DESFireFileSettings).ToString());
+                            data_builder.Append(item.ToString());
                             continue;
                         }
                     default:
