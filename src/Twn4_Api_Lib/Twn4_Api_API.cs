@@ -583,7 +583,7 @@ namespace TWN4Library.Twn4_Api_Lib
         }
 
         /// <summary>
-        /// Total lenght of PAC bits
+        /// Total length of PAC bits
         /// </summary>
         public byte PACBitCnt
         {

@@ -10,7 +10,7 @@ namespace TWN4Library.Twn4_Api_Lib
     {
         private string input;
 
-        public Twn4_Data(Twn4_DataType type, string input, int elementLenght = 0)
+        public Twn4_Data(Twn4_DataType type, string input, int elementLength = 0)
             : base(input.Length < 4 ? input : input.Substring(0, 4), type)
         {
             this.input = input;
@@ -27,19 +27,19 @@ namespace TWN4Library.Twn4_Api_Lib
                     {
                         // A length of zero means the reply carries its own byte count; otherwise
                         // the caller gives the element length in hex characters.
-                        if (elementLenght == 0)
+                        if (elementLength == 0)
                         {
                             ArrayParser();
                         }
                         else
                         {
-                            ValueParser(elementLenght);
+                            ValueParser(elementLength);
                         }
                     }
                     break;
                 case Twn4_DataType.LIST:
                     {
-                        ListParser(elementLenght);
+                        ListParser(elementLength);
                     }
                     break;
                 case Twn4_DataType.CARD_TAG:
@@ -90,24 +90,24 @@ namespace TWN4Library.Twn4_Api_Lib
         }
 
         /// <summary>
-        /// elementLenght counts hex characters, so 8 gives four bytes.
+        /// elementLength counts hex characters, so 8 gives four bytes.
         /// </summary>
-        private void ValueParser(int elementLenght)
+        private void ValueParser(int elementLength)
         {
-            this.Value = this.input.Substring(4, elementLenght).EncodeStringByteToList().ToArray();
+            this.Value = this.input.Substring(4, elementLength).EncodeStringByteToList().ToArray();
         }
 
         /// <summary>
-        /// Each element is elementLenght hex characters read after the two-character count; for
+        /// Each element is elementLength hex characters read after the two-character count; for
         /// example a count of 02 with length 8 reads characters 6 to 13 and 14 to 21.
         /// </summary>
-        private void ListParser(int elementLenght)
+        private void ListParser(int elementLength)
         {
             this.Items = new List<byte[]>();
 
             for (int i = 0; i < this.input.Substring(4, 2).EncodeStringByte(); i++)
             {
-                this.Items.Add(this.input.Substring(i * elementLenght + 6, elementLenght).EncodeStringByteToList().ToArray());
+                this.Items.Add(this.input.Substring(i * elementLength + 6, elementLength).EncodeStringByteToList().ToArray());
             }
         }
 

@@ -51,9 +51,9 @@ namespace TWN4Library.Twn4_Api_Lib
             return new object[] { Twn4_Api.API_DESFIRE_GetFileSettings, (byte)cryptoEnv, fileNo };
         }
 
-		public static object[] ReadData(Twn4_Desfire_CryptoEnv cryptoEnv, byte fileNo, ushort offset, byte lenght, Twn4_Desfire_CommSet commSet)
+		public static object[] ReadData(Twn4_Desfire_CryptoEnv cryptoEnv, byte fileNo, ushort offset, byte length, Twn4_Desfire_CommSet commSet)
         {
-            return new object[] { Twn4_Api.API_DESFIRE_ReadData, (byte)cryptoEnv, fileNo, offset, lenght, (byte)commSet };
+            return new object[] { Twn4_Api.API_DESFIRE_ReadData, (byte)cryptoEnv, fileNo, offset, length, (byte)commSet };
         }
 
 		public static object[] WriteData(Twn4_Desfire_CryptoEnv cryptoEnv, byte fileNo, ushort offset, byte[] data, Twn4_Desfire_CommSet commSet)
@@ -93,14 +93,14 @@ namespace TWN4Library.Twn4_Api_Lib
             return new object[] { Twn4_Api.API_DESFIRE_FormatCard, (byte)cryptoEnv };
         }
 
-		public static object[] CreateDataFile(Twn4_Desfire_CryptoEnv cryptoEnv, byte filenNo, DESFireFileSettings fileSettings)
+		public static object[] CreateDataFile(Twn4_Desfire_CryptoEnv cryptoEnv, byte fileNo, DESFireFileSettings fileSettings)
         {
-            return new object[] { Twn4_Api.API_DESFIRE_CreateDataFile, (byte)cryptoEnv, filenNo, fileSettings };
+            return new object[] { Twn4_Api.API_DESFIRE_CreateDataFile, (byte)cryptoEnv, fileNo, fileSettings };
         }
 
-		public static object[] CreateValueFile(Twn4_Desfire_CryptoEnv cryptoEnv, byte filenNo, DESFireFileSettings fileSettings)
+		public static object[] CreateValueFile(Twn4_Desfire_CryptoEnv cryptoEnv, byte fileNo, DESFireFileSettings fileSettings)
         {
-            return new object[] { Twn4_Api.API_DESFIRE_CreateValueFile, (byte)cryptoEnv, filenNo, fileSettings };
+            return new object[] { Twn4_Api.API_DESFIRE_CreateValueFile, (byte)cryptoEnv, fileNo, fileSettings };
         }
 
 		public static object[] GetVersion(Twn4_Desfire_CryptoEnv cryptoEnv)

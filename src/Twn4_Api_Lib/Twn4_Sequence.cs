@@ -13,7 +13,7 @@ namespace TWN4Library.Twn4_Api_Lib
     public class Twn4_Sequence
     {
         private Queue<Twn4_Transaction> transactions;
-        private List<Twn4_Transaction> finisTransactions;
+        private List<Twn4_Transaction> finishedTransactions;
         private AllTransactionCompleted allTransCompleted;
         private SequenceProgressChanged progressChanged;
         private bool stopOnFirstError;
@@ -30,7 +30,7 @@ namespace TWN4Library.Twn4_Api_Lib
             this.allTransCompleted = allTransCompleted;
             this.transCount = 0;
             this.transactions = new Queue<Twn4_Transaction>();
-            this.finisTransactions = new List<Twn4_Transaction>();
+            this.finishedTransactions = new List<Twn4_Transaction>();
         }
 
         public void Add(Twn4_Transaction transaction)
@@ -54,8 +54,8 @@ namespace TWN4Library.Twn4_Api_Lib
             {
                 if (allTransCompleted != null)
                 {
-                    var someTransactionError = finisTransactions.Any(x => x.ResultData == null || (x.ResultData.Type != Twn4_DataType.VOID && x.ResultData.Success == false));
-                    allTransCompleted(finisTransactions, false, someTransactionError);
+                    var someTransactionError = finishedTransactions.Any(x => x.ResultData == null || (x.ResultData.Type != Twn4_DataType.VOID && x.ResultData.Success == false));
+                    allTransCompleted(finishedTransactions, false, someTransactionError);
                 }
                 return;
             }
@@ -81,7 +81,7 @@ namespace TWN4Library.Twn4_Api_Lib
                 // Unsubscribe before moving on, so a later state change of this transaction cannot
                 // advance the sequence again.
                 t.BusyStateChanged -= OnBusyStateChanged;
-                finisTransactions.Add(t);
+                finishedTransactions.Add(t);
                 if (e.State == Twn4_TransactionState.SUCCESS || stopOnFirstError == false)
                 {
                     NextRun();
@@ -101,7 +101,7 @@ namespace TWN4Library.Twn4_Api_Lib
         {
             if (allTransCompleted != null)
             {
-                allTransCompleted(finisTransactions, true, true);
+                allTransCompleted(finishedTransactions, true, true);
             }
         }
     }
