@@ -54,8 +54,8 @@ namespace TWN4Library.Twn4_Api_Lib
         private object[] func;
         public event EventHandler<Twn4_StateArgs> BusyStateChanged;
         private TransactionComplete doneAction;
-        private readonly int TRY_COUNT;
-        private int init_count;
+        private readonly int tryCount;
+        private int retriesDone;
         private bool isBusy;
 
         /// <summary>
@@ -71,8 +71,8 @@ namespace TWN4Library.Twn4_Api_Lib
             // func[0] must be a boxed Twn4_Api, otherwise this cast throws. The same element is
             // also sent as the first two bytes of the request.
             this.resultType = (Twn4_Api)func[0];
-            this.TRY_COUNT = tryCount;
-            this.init_count = 0;
+            this.tryCount = tryCount;
+            this.retriesDone = 0;
             this.BusyString = busyString;
             this.func = func;
             this.com = com;
@@ -140,12 +140,12 @@ namespace TWN4Library.Twn4_Api_Lib
             {
                 ResultData = null;
             }
-            // Retries while the result is null, or is non-VOID and not successful, up to TRY_COUNT
+            // Retries while the result is null, or is non-VOID and not successful, up to tryCount
             // extra sends. With tryCount 0 no retry is made. A retry waits for its own reply, so
             // doneAction and IsBusy follow the last reply only.
-            if (init_count < TRY_COUNT && (ResultData == null || (ResultData.Type != Twn4_DataType.VOID && ResultData.Success == false)))
+            if (retriesDone < tryCount && (ResultData == null || (ResultData.Type != Twn4_DataType.VOID && ResultData.Success == false)))
             {
-                init_count++;
+                retriesDone++;
                 Start();
                 return;
             }
@@ -202,14 +202,14 @@ namespace TWN4Library.Twn4_Api_Lib
         /// </summary>
         private string GetSendData(object[] data)
         {
-            StringBuilder data_builder = new StringBuilder();
+            StringBuilder dataBuilder = new StringBuilder();
             foreach (var item in data)
             {
                 switch (item.GetType().Name)
                 {
                     case "Byte":
                         {
-                            data_builder.Append(string.Format("{0:X2}", (byte)item));
+                            dataBuilder.Append(string.Format("{0:X2}", (byte)item));
                             continue;
                         }
                     case "Twn4_Api":
@@ -218,7 +218,7 @@ namespace TWN4Library.Twn4_Api_Lib
                     case "UInt16":
                         {
                             byte[] bytes = BitConverter.GetBytes((ushort)item);
-                            data_builder.Append(string.Format("{0:X2}{1:X2}", bytes[0], bytes[1]));
+                            dataBuilder.Append(string.Format("{0:X2}{1:X2}", bytes[0], bytes[1]));
                             continue;
                         }
                     case "UInt32":
@@ -226,20 +226,20 @@ namespace TWN4Library.Twn4_Api_Lib
                             // Written in BitConverter order, which is least significant byte first
                             // on little-endian hosts. For example, 1u gives "01000000".
                             byte[] bytes = BitConverter.GetBytes((uint)item);
-                            data_builder.Append(string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", bytes[0], bytes[1], bytes[2], bytes[3]));
+                            dataBuilder.Append(string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", bytes[0], bytes[1], bytes[2], bytes[3]));
                             continue;
                         }
                     case "Int32":
                         {
                             byte[] bytes = BitConverter.GetBytes((int)item);
-                            data_builder.Append(string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", bytes[0], bytes[1], bytes[2], bytes[3]));
+                            dataBuilder.Append(string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", bytes[0], bytes[1], bytes[2], bytes[3]));
                             continue;
                         }
                     case "Byte[]":
                         {
                             foreach (byte b in (byte[])item)
                             {
-                                data_builder.Append(string.Format("{0:X2}", b));
+                                dataBuilder.Append(string.Format("{0:X2}", b));
                             }
                             continue;
                         }
@@ -247,20 +247,20 @@ namespace TWN4Library.Twn4_Api_Lib
                         {
                             // Settings objects add their own hex string, which has no separator or
                             // length prefix.
-                            data_builder.Append(item.ToString());
+                            dataBuilder.Append(item.ToString());
                             continue;
                         }
                     case "DESFireFileSettings":
                         {
-                            data_builder.Append(item.ToString());
+                            dataBuilder.Append(item.ToString());
                             continue;
                         }
                     default:
                         throw new NotSupportedException("Not found type");
                 }
             }
-            data_builder.Append("\r\n");
-            return data_builder.ToString();
+            dataBuilder.Append("\r\n");
+            return dataBuilder.ToString();
         }
     }
 }
