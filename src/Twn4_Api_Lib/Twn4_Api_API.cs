@@ -187,10 +187,10 @@ namespace TWN4Library.Twn4_Api_Lib
             {
                 return data;
             }
-            var dta = BitConverter.GetBytes(NumberOfKeys);
+            var nok = BitConverter.GetBytes(NumberOfKeys);
             var ktyp = BitConverter.GetBytes((uint)KeyType);
 
-            var dataStr = KeySetting.ToString() + string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", dta[0], dta[1], dta[2], dta[3]);
+            var dataStr = KeySetting.ToString() + string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", nok[0], nok[1], nok[2], nok[3]);
             return dataStr + string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", ktyp[0], ktyp[1], ktyp[2], ktyp[3]);
         }
     }
