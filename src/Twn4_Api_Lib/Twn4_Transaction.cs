@@ -244,14 +244,10 @@ namespace TWN4Library.Twn4_Api_Lib
                             continue;
                         }
                     case "DESFireMasterKeySettings":
+                    case "DESFireFileSettings":
                         {
                             // Settings objects add their own hex string, which has no separator or
                             // length prefix.
-                            dataBuilder.Append(item.ToString());
-                            continue;
-                        }
-                    case "DESFireFileSettings":
-                        {
                             dataBuilder.Append(item.ToString());
                             continue;
                         }
